@@ -55,8 +55,7 @@ internal class DataUpload {
 	public DataUpload(){
 		myStandardOut = Console.Out;
 		myStandardError = Console.Error;
-		// Verbose logging is on by default, so the /verbose flag changes nothing.
-		verboseLogging = true;
+		verboseLogging = false;
 		// City is the geocoding level used when /geocodelevel is not given.
 		specification.MaximumGeocodingLevel = GeocodingLevel.City;
 	}
@@ -75,6 +74,9 @@ internal class DataUpload {
 
         CustomerDataService cds = new CustomerDataService();
 		cds.Url = "https://mappoint-cds.live.com/customerdata-30/customerdataservice.asmx";
+		if (Environment.GetEnvironmentVariable("CUSTOMERDATASERVICE_URL") != null){
+			cds.Url = Environment.GetEnvironmentVariable("CUSTOMERDATASERVICE_URL");
+		}
         cds.PreAuthenticate = true;
         cds.Credentials = new System.Net.NetworkCredential(userName, password);
          
