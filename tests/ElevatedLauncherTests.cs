@@ -25,5 +25,6 @@ public class ElevatedLauncherTests {
 			Thread.Sleep(100);
 		}
 		Assert.Contains(expected, File.ReadAllText(log));
+		Directory.Delete(folder, true);
 	}
 }

@@ -45,7 +45,9 @@ public class UploadTests : IDisposable {
 	}
 
 	public void Dispose(){
+		string folder = Environment.CurrentDirectory;
 		Environment.CurrentDirectory = oldFolder;
+		Directory.Delete(folder, true);
 	}
 
 	[Fact]
