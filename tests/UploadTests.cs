@@ -53,7 +53,10 @@ public class UploadTests : IDisposable {
 	[Fact]
 	public void FileIsUploadedInChunksAndTheJobCompletes(){
 		string output, error;
-		Assert.Equal(0, DataUploadTests.Run(new string[] {"/u", "alice", "/p", "secret", "/f", "data.txt", "/c", "1000", "/x", "Stores", "/t", "Shop", "/e", "staging", "/m", "street", "/a", "/w", "/v"}, out output, out error));
+		// Another program holds data.txt open for reading only, and lets others read it too.
+		using (new FileStream("data.txt", FileMode.Open, FileAccess.Read, FileShare.Read)){
+			Assert.Equal(0, DataUploadTests.Run(new string[] {"/u", "alice", "/p", "secret", "/f", "data.txt", "/c", "1000", "/x", "Stores", "/t", "Shop", "/e", "staging", "/m", "street", "/a", "/w", "/v"}, out output, out error));
+		}
 		Assert.Contains("JobID = \"", output);
 		Assert.Contains("Uploaded 1000 out of 2500 bytes", output);
 		Assert.Contains("Uploaded 2500 out of 2500 bytes", output);

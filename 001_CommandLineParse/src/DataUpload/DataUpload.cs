@@ -67,7 +67,7 @@ internal class DataUpload {
         BinaryReader myBinaryReader;
         String jobID;
 
-		inFile = new FileStream(filePathToUpload, FileMode.Open);
+		inFile = new FileStream(filePathToUpload, FileMode.Open, FileAccess.Read);
 		myBinaryReader = new BinaryReader(inFile);
         totalBytes = inFile.Length;
         bytesUploaded = 0;
