@@ -68,64 +68,66 @@ internal class DataUpload {
         String jobID;
 
 		inFile = new FileStream(filePathToUpload, FileMode.Open, FileAccess.Read);
-		myBinaryReader = new BinaryReader(inFile);
-        totalBytes = inFile.Length;
-        bytesUploaded = 0;
+		try{
+			myBinaryReader = new BinaryReader(inFile);
+	        totalBytes = inFile.Length;
+	        bytesUploaded = 0;
 
-        CustomerDataService cds = new CustomerDataService();
-		cds.Url = "https://mappoint-cds.live.com/customerdata-30/customerdataservice.asmx";
-		if (Environment.GetEnvironmentVariable("CUSTOMERDATASERVICE_URL") != null){
-			cds.Url = Environment.GetEnvironmentVariable("CUSTOMERDATASERVICE_URL");
-		}
-        cds.PreAuthenticate = true;
-        cds.Credentials = new System.Net.NetworkCredential(userName, password);
+	        CustomerDataService cds = new CustomerDataService();
+			cds.Url = "https://mappoint-cds.live.com/customerdata-30/customerdataservice.asmx";
+			if (Environment.GetEnvironmentVariable("CUSTOMERDATASERVICE_URL") != null){
+				cds.Url = Environment.GetEnvironmentVariable("CUSTOMERDATASERVICE_URL");
+			}
+	        cds.PreAuthenticate = true;
+	        cds.Credentials = new System.Net.NetworkCredential(userName, password);
          
-		// The job ID returned here has to be passed to every later UploadData, FinishUpload and
-		// GetJobState call for this upload.
-		jobID = cds.StartUpload(specification);
-		if (verboseLogging){
-			myStandardOut.WriteLine("JobID = \"" + jobID + "\"");
-		}
-
-        // we must continue uploading the file while there are more bytes to upload
-        while (bytesUploaded < totalBytes) {
-            // ReadBytes returns fewer than chunkSize bytes only at end of file, so the last chunk
-            // may be short. A chunkSize of zero or less would never advance the loop.
-            Byte[] fileBytes = myBinaryReader.ReadBytes(chunkSize);
-            // The service's return value, not fileBytes.Length, becomes the next offset, so the
-            // loop follows whatever byte count the service reports as received.
-            bytesUploaded = cds.UploadData(jobID, fileBytes, bytesUploaded);
+			// The job ID returned here has to be passed to every later UploadData, FinishUpload and
+			// GetJobState call for this upload.
+			jobID = cds.StartUpload(specification);
 			if (verboseLogging){
-				myStandardOut.WriteLine("Uploaded " + bytesUploaded + " out of " + totalBytes + " bytes");
+				myStandardOut.WriteLine("JobID = \"" + jobID + "\"");
 			}
-        }
 
-        // notify the service that the upload has been completed
-        cds.FinishUpload(jobID, totalBytes); // Notify the service
-
-		// Optionally, wait for the job to complete
-		if (waitForJobCompletion){
-		    JobState state = cds.GetJobState(jobID);
-			// Only Pending and InProcess keep the loop polling; any other state ends the wait at
-			// once.
-			while (IsWaitingState(state)){
+	        // we must continue uploading the file while there are more bytes to upload
+	        while (bytesUploaded < totalBytes) {
+	            // ReadBytes returns fewer than chunkSize bytes only at end of file, so the last chunk
+	            // may be short. A chunkSize of zero or less would never advance the loop.
+	            Byte[] fileBytes = myBinaryReader.ReadBytes(chunkSize);
+	            // The service's return value, not fileBytes.Length, becomes the next offset, so the
+	            // loop follows whatever byte count the service reports as received.
+	            bytesUploaded = cds.UploadData(jobID, fileBytes, bytesUploaded);
 				if (verboseLogging){
-					myStandardOut.WriteLine("Waiting: JobState is \"" + state + "\"");
+					myStandardOut.WriteLine("Uploaded " + bytesUploaded + " out of " + totalBytes + " bytes");
 				}
-				// Polls once a minute by default. The interval is static and no option changes it.
-				Thread.Sleep(waitIntervalSeconds * 1000);
-				state = cds.GetJobState(jobID);
+	        }
+
+	        // notify the service that the upload has been completed
+	        cds.FinishUpload(jobID, totalBytes); // Notify the service
+
+			// Optionally, wait for the job to complete
+			if (waitForJobCompletion){
+			    JobState state = cds.GetJobState(jobID);
+				// Only Pending and InProcess keep the loop polling; any other state ends the wait at
+				// once.
+				while (IsWaitingState(state)){
+					if (verboseLogging){
+						myStandardOut.WriteLine("Waiting: JobState is \"" + state + "\"");
+					}
+					// Polls once a minute by default. The interval is static and no option changes it.
+					Thread.Sleep(waitIntervalSeconds * 1000);
+					state = cds.GetJobState(jobID);
+				}
+				// These shouldn't happen
+				if (state == JobState.Loading)
+				{
+					throw new UploadClientException("JobState is \"Loading\" after FinishUpload() has been called");
+				}
+				myStandardOut.WriteLine("Final JobState is \"" + state + "\"");		
 			}
-			// These shouldn't happen
-			if (state == JobState.Loading)
-			{
-				throw new UploadClientException("JobState is \"Loading\" after FinishUpload() has been called");
-			}
-			myStandardOut.WriteLine("Final JobState is \"" + state + "\"");		
 		}
-		// The file is closed only on the success path; an exception thrown above leaves the stream
-		// open until the process exits.
-		inFile.Close();
+		finally{
+			inFile.Close();
+		}
     }
 
 	/// <summary>
