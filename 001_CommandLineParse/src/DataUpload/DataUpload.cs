@@ -145,7 +145,7 @@ internal class DataUpload {
 
 	private void ParseArgs(String[] args){
 		CommandLineOption[] options;
-		options = CommandLineParse.CommandLineParser.SplitCommandLine(args);
+		options = CommandLineParser.SplitCommandLine(args);
 		// An empty command line prints help in place of uploading.
 		if (options.Length <= 0){
 			PrintHelp();
